@@ -1,0 +1,10 @@
+namespace SelriTec.Core;
+
+public interface IFileDownloader
+{
+    Task<bool> DownloadAndExtractZipAsync(
+        Uri uri,
+        string extractDirectoryPath,
+        bool cleanOnFailure = false,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,6 @@
+namespace SelriTec.Core;
+
+public interface IJsonDownloader
+{
+    Task<T?> DownloadAndDeserializeAsync<T>(string url);
+}

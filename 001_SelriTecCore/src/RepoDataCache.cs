@@ -1,0 +1,7 @@
+namespace SelriTec.Core;
+
+public class RepoDataCache {
+
+    public RepoDataCache() { }
+
+}

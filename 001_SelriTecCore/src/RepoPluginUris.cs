@@ -1,0 +1,9 @@
+namespace SelriTec.Core;
+
+public class RepoPluginUris {
+    public Uri ZipArchiveUri { get; set; }
+
+    public RepoPluginUris(Uri zipArchiveUri) {
+        ZipArchiveUri = zipArchiveUri;
+    }
+}

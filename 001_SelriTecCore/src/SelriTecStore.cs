@@ -1,0 +1,8 @@
+using SelriTec.Core;
+
+namespace SelriTec.Core;
+
+public class SelriTecStore(SelriTecAppRepo selriTecAppRepo, SelriTecBootRepo selriTecBootRepo) {
+    public SelriTecAppRepo SelriTecAppRepo { get; set; } = selriTecAppRepo;
+    public SelriTecBootRepo SelriTecBootRepo { get; set; } = selriTecBootRepo;
+}
