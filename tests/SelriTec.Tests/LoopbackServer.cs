@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SelriTec.Tests;
 
@@ -25,9 +27,19 @@ public sealed class LoopbackServer : IDisposable
         _ = Task.Run(ServeAsync);
     }
 
-    // A sample catalog from stubs/catalog, its URIs pointed at this server.
-    public string Catalog(string fileName)
-        => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, fileName)).Replace("https://localhost:8443/", BaseUri.AbsoluteUri);
+    // Serves the sample catalogs of stubs/catalog with their URIs pointed at this server, and each zip
+    // they name (<Name>-<version>.zip holding an empty <Name>.dll), as stubs/catalog-host.sh does.
+    public LoopbackServer ServeSamples()
+    {
+        foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*Store.json"))
+        {
+            var json = File.ReadAllText(file).Replace("https://localhost:8443/", BaseUri.AbsoluteUri);
+            Files["/" + Path.GetFileName(file)] = Encoding.UTF8.GetBytes(json);
+            foreach (Match zip in Regex.Matches(json, @"[^/""]*\.zip"))
+                Files["/" + zip.Value] = Zip(zip.Value[..zip.Value.LastIndexOf('-')] + ".dll");
+        }
+        return this;
+    }
 
     // A zip that holds one empty file per name.
     public static byte[] Zip(params string[] entryNames)
@@ -55,4 +67,25 @@ public sealed class LoopbackServer : IDisposable
     }
 
     public void Dispose() => _listener.Close();
+}
+
+// Base of the tests that download: the sample catalog host, an HttpClient and a temp profile root.
+public abstract class LoopbackTest : IDisposable
+{
+    protected LoopbackServer Server { get; } = new LoopbackServer().ServeSamples();
+
+    protected HttpClient Client { get; } = new();
+
+    protected string Root { get; } = Directory.CreateTempSubdirectory("selritec-").FullName;
+
+    protected Uri Url(string path) => new(Server.BaseUri, path);
+
+    protected static string[] Folders(string dir) => Directory.GetDirectories(dir).Select(Path.GetFileName).ToArray()!;
+
+    public void Dispose()
+    {
+        Server.Dispose();
+        Client.Dispose();
+        Directory.Delete(Root, recursive: true);
+    }
 }

@@ -4,28 +4,16 @@ using SelriTec.Setup;
 
 namespace SelriTec.Tests;
 
-public sealed class SetupTests : IDisposable
+public sealed class SetupTests : LoopbackTest
 {
-    private readonly LoopbackServer _server = new();
-    private readonly HttpClient _client = new();
-    private readonly string _profile = Directory.CreateTempSubdirectory("selritec-setup-").FullName;
+    private string AddinsDir(int year) => Directory.CreateDirectory(RevitDetector.AddinsYearDir(Root, year)).FullName;
 
-    public SetupTests()
-    {
-        _server.Files["/SelriTecStore.json"] = System.Text.Encoding.UTF8.GetBytes(_server.Catalog("SelriTecStore.json"));
-        _server.Files["/SelriTec.Boot-1.0.0.zip"] = LoopbackServer.Zip("SelriTec.Boot.dll");
-        _server.Files["/SelriTec.App-1.1.0.zip"] = LoopbackServer.Zip("SelriTec.App.dll");
-    }
+    private string BootDir(int year) => Path.Combine(RevitDetector.AddinsYearDir(Root, year), "SelriTec", "SelriTec.Boot", "1.0.0");
 
-    private Uri CatalogUri => new(_server.BaseUri, "SelriTecStore.json");
+    private string AppDir(int year, string version) => Path.Combine(Root, "SelriTec", year.ToString(), "SelriTec.App", version);
 
-    private string AddinsDir(int year) => Directory.CreateDirectory(RevitDetector.AddinsYearDir(_profile, year)).FullName;
-
-    private string BootDir(int year) => Path.Combine(RevitDetector.AddinsYearDir(_profile, year), "SelriTec", "SelriTec.Boot", "1.0.0");
-
-    private string AppDir(int year, string version) => Path.Combine(_profile, "SelriTec", year.ToString(), "SelriTec.App", version);
-
-    private SetupRunner Runner(Func<Task<SelriTecStore>> fetchCatalog) => new(new HttpFileDownloader(_client), fetchCatalog);
+    private Task<SetupRunner.Result> RunAsync()
+        => new SetupRunner(new HttpFileDownloader(Client), () => PanelCatalogClient.FetchAsync(Client, Url("SelriTecStore.json"))).RunAsync(Root);
 
     [Fact]
     public async Task InstallsNewestBootAndAppForEveryDetectedYear()
@@ -34,7 +22,7 @@ public sealed class SetupTests : IDisposable
         AddinsDir(2026);
         Directory.CreateDirectory(AppDir(2025, "1.0.0"));
 
-        var result = await Runner(() => PanelCatalogClient.FetchAsync(_client, CatalogUri)).RunAsync(_profile);
+        var result = await RunAsync();
 
         Assert.Equal(SetupRunner.Outcome.Installed, result.Outcome);
         Assert.Equal(new[] { 2025, 2026 }, result.YearsDone);
@@ -46,7 +34,7 @@ public sealed class SetupTests : IDisposable
             Assert.Contains("<Assembly>SelriTec/SelriTec.Boot/1.0.0/SelriTec.Boot.dll</Assembly>",
                 File.ReadAllText(Path.Combine(AddinsDir(year), "SelriTec.addin")));
             var store = JsonConvert.DeserializeObject<LocalStore>(File.ReadAllText(
-                Path.Combine(_profile, "SelriTec", year.ToString(), "SelriTecStore", "SelriTecLocalStore.json")))!;
+                Path.Combine(Root, "SelriTec", year.ToString(), "SelriTecStore", "SelriTecLocalStore.json")))!;
             Assert.Equal("En", store.Language);
             Assert.Equal(Distribution.DefaultPluginRepoGuid, Assert.Single(store.PluginsReposDatas).Guid);
         }
@@ -56,7 +44,7 @@ public sealed class SetupTests : IDisposable
     [Fact]
     public async Task NoRevitYearIsNothingToDo()
     {
-        var result = await Runner(() => throw new InvalidOperationException("no catalog is needed")).RunAsync(_profile);
+        var result = await new SetupRunner(new HttpFileDownloader(Client), () => throw new InvalidOperationException("no catalog is needed")).RunAsync(Root);
 
         Assert.Equal(SetupRunner.Outcome.NothingToDo, result.Outcome);
         Assert.Empty(result.YearsDone);
@@ -68,7 +56,7 @@ public sealed class SetupTests : IDisposable
         AddinsDir(2024);
         AddinsDir(2025);
 
-        var result = await Runner(() => PanelCatalogClient.FetchAsync(_client, CatalogUri)).RunAsync(_profile);
+        var result = await RunAsync();
 
         Assert.Equal(new[] { 2025 }, result.YearsDone);
         Assert.Equal("Revit 2024: Boot 1.0.0 has no build for Revit 2024.", Assert.Single(result.Errors));
@@ -79,9 +67,9 @@ public sealed class SetupTests : IDisposable
     public async Task FailedAppDownloadRemovesTheStagedBoot()
     {
         AddinsDir(2025);
-        _server.Files.Remove("/SelriTec.App-1.1.0.zip");
+        Server.Files.Remove("/SelriTec.App-1.1.0.zip");
 
-        var result = await Runner(() => PanelCatalogClient.FetchAsync(_client, CatalogUri)).RunAsync(_profile);
+        var result = await RunAsync();
 
         Assert.Empty(result.YearsDone);
         Assert.StartsWith("Revit 2025: App download failed", Assert.Single(result.Errors));
@@ -90,21 +78,14 @@ public sealed class SetupTests : IDisposable
     }
 
     [Theory]
-    [InlineData("/Missing.json", "unreachable")]
-    [InlineData("/Malformed.json", "malformed")]
+    [InlineData("Missing.json", "unreachable")]
+    [InlineData("Malformed.json", "malformed")]
     public async Task MissingOrMalformedCatalogThrowsSetupException(string path, string reason)
     {
-        _server.Files["/Malformed.json"] = "{ \"SelriTecAppRepo\": ["u8.ToArray();
+        Server.Files["/Malformed.json"] = "{ \"SelriTecAppRepo\": ["u8.ToArray();
 
-        var error = await Assert.ThrowsAsync<SetupException>(() => PanelCatalogClient.FetchAsync(_client, new Uri(_server.BaseUri, path)));
+        var error = await Assert.ThrowsAsync<SetupException>(() => PanelCatalogClient.FetchAsync(Client, Url(path)));
 
         Assert.Contains(reason, error.Message);
-    }
-
-    public void Dispose()
-    {
-        _server.Dispose();
-        _client.Dispose();
-        Directory.Delete(_profile, recursive: true);
     }
 }
