@@ -15,9 +15,8 @@ public sealed class CatalogTests : LoopbackTest
     public async Task LoadsThePluginsOfTheDefaultRepoPointedAtTheHost()
     {
         var store = LocalStore.GetDefault(new DefaultValues(), "En");
-        store.PluginsReposDatas[0].Path = Url(Distribution.PluginCatalogFileName);
 
-        var plugins = await Loader.LoadPluginsAsync(store.PluginsReposDatas);
+        var plugins = await LoadPluginsAsync(store);
 
         Assert.Equal(new[] { "Sample Tools", "Sample Views" }, Names(plugins));
         Assert.Equal(2, plugins[0].RepoPlugin.Versions.Count);

@@ -3,6 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using SelriTec.Core;
+using SelriTec.Example;
+using SelriTec.Setup;
 
 namespace SelriTec.Tests;
 
@@ -79,6 +82,15 @@ public abstract class LoopbackTest : IDisposable
     protected string Root { get; } = Directory.CreateTempSubdirectory("selritec-").FullName;
 
     protected Uri Url(string path) => new(Server.BaseUri, path);
+
+    // The sample plugins, as the example loads them: the default plugin repo pointed at the host.
+    protected Task<IReadOnlyList<RepoPluginWithData>> LoadPluginsAsync(LocalStore store)
+    {
+        store.PluginsReposDatas[0].Path = Url(Distribution.PluginCatalogFileName);
+        return new CatalogLoader(new HttpJsonDownloader(Client)).LoadPluginsAsync(store.PluginsReposDatas);
+    }
+
+    protected Task<SelriTecStore> CatalogAsync() => PanelCatalogClient.FetchAsync(Client, Url(Distribution.PanelCatalogFileName));
 
     protected static string[] Folders(string dir) => Directory.GetDirectories(dir).Select(Path.GetFileName).ToArray()!;
 

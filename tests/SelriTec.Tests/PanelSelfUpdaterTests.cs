@@ -9,8 +9,6 @@ public sealed class PanelSelfUpdaterTests : LoopbackTest
 
     private PanelSelfUpdater Updater => new(new HttpFileDownloader(Client));
 
-    private Task<SelriTecStore> CatalogAsync() => PanelCatalogClient.FetchAsync(Client, Url("SelriTecStore.json"));
-
     private string AppDir(int year, params string[] installed)
     {
         var dir = StorePaths.ComponentVersionsDir(Path.Combine(Root, "SelriTec"), year, _names.SELRITEC_APP_DIR_NAME);

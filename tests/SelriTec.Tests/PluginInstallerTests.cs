@@ -1,5 +1,4 @@
 using SelriTec.Core;
-using SelriTec.Example;
 using SelriTec.Setup;
 
 namespace SelriTec.Tests;
@@ -12,11 +11,7 @@ public sealed class PluginInstallerTests : LoopbackTest
 
     private string VersionsDir => Path.Combine(PanelRoot, "2025", "SampleTools");
 
-    private async Task<IReadOnlyList<RepoPluginWithData>> LoadAsync()
-    {
-        _store.PluginsReposDatas[0].Path = Url(Distribution.PluginCatalogFileName);
-        return await new CatalogLoader(new HttpJsonDownloader(Client)).LoadPluginsAsync(_store.PluginsReposDatas);
-    }
+    private Task<IReadOnlyList<RepoPluginWithData>> LoadAsync() => LoadPluginsAsync(_store);
 
     private async Task<PluginInstallResult> InstallAsync(RepoPlugin plugin, RepoPluginVersion version, int year = 2025)
         => (await new PluginInstaller(new HttpFileDownloader(Client)).InstallAsync(_store, plugin, version, year, PanelRoot)).Result;

@@ -13,7 +13,7 @@ public sealed class SetupTests : LoopbackTest
     private string AppDir(int year, string version) => Path.Combine(Root, "SelriTec", year.ToString(), "SelriTec.App", version);
 
     private Task<SetupRunner.Result> RunAsync()
-        => new SetupRunner(new HttpFileDownloader(Client), () => PanelCatalogClient.FetchAsync(Client, Url("SelriTecStore.json"))).RunAsync(Root);
+        => new SetupRunner(new HttpFileDownloader(Client), CatalogAsync).RunAsync(Root);
 
     [Fact]
     public async Task InstallsNewestBootAndAppForEveryDetectedYear()
