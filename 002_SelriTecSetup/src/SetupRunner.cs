@@ -110,27 +110,31 @@ public sealed class SetupRunner
             _names.SELRITEC_DIR_NAME, _names.SELRITEC_BOOT_DIR_NAME);
         var bootTargetDir = Path.Combine(bootVersionsDir, VersionSelection.ToFolderName(bootRepo.Version));
 
-        if (!await _downloader.DownloadAndExtractZipAsync(bootUri, bootTargetDir, cleanOnFailure: true, cancellationToken))
+        // A version folder that is already installed is never cleaned: the
+        // existing manifest may still load from it.
+        var bootInstalled = Directory.Exists(bootTargetDir);
+        if (!await _downloader.DownloadAndExtractZipAsync(bootUri, bootTargetDir, cleanOnFailure: !bootInstalled, cancellationToken))
             throw new SetupException($"Boot download failed: {bootUri}.");
 
-        // If App fails, the freshly staged Boot folder is removed again.
+        // If App fails, a freshly staged Boot folder is removed again.
         var appTargetDir = StorePaths.ComponentVersionDir(panelRoot, year,
             _names.SELRITEC_APP_DIR_NAME, appRepo.Version);
-        if (!await _downloader.DownloadAndExtractZipAsync(appUri, appTargetDir, cleanOnFailure: true, cancellationToken))
+        if (!await _downloader.DownloadAndExtractZipAsync(appUri, appTargetDir, cleanOnFailure: !Directory.Exists(appTargetDir), cancellationToken))
         {
-            BestEffortDelete(bootTargetDir);
+            if (!bootInstalled) BestEffortDelete(bootTargetDir);
 
             throw new SetupException($"App download failed: {appUri}.");
         }
 
+        // A manifest or store write that fails (PathTooLongException, IOException,
+        // UnauthorizedAccessException) is a sub-failure the per-year loop records,
+        // before any old version folder is swept.
+        AddinWriter.Write(addinsYearDir, bootRepo.Version, _names);
+        LocalStoreInitializer.Write(panelRoot, year, _names);
+
         // Sweep failures are tolerated: a leftover stale folder is harmless.
         Sweep(bootVersionsDir, bootRepo.Version, log);
         Sweep(StorePaths.ComponentVersionsDir(panelRoot, year, _names.SELRITEC_APP_DIR_NAME), appRepo.Version, log);
-
-        // A manifest or store write that fails (PathTooLongException, IOException,
-        // UnauthorizedAccessException) is a sub-failure the per-year loop records.
-        AddinWriter.Write(addinsYearDir, bootRepo.Version, _names);
-        LocalStoreInitializer.Write(panelRoot, year, _names);
 
         log?.Invoke($"Revit {year}: Boot {bootRepo.Version}, App {appRepo.Version}.");
     }

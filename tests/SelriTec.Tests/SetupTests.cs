@@ -77,6 +77,21 @@ public sealed class SetupTests : LoopbackTest
         Assert.False(File.Exists(Path.Combine(AddinsDir(2025), "SelriTec.addin")));
     }
 
+    [Fact]
+    public async Task FailedAppDownloadOnReRunKeepsTheInstalledBootAndApp()
+    {
+        AddinsDir(2025);
+        Directory.CreateDirectory(BootDir(2025));
+        Directory.CreateDirectory(AppDir(2025, "1.1.0"));
+        Server.Files["/SelriTec.App-1.1.0.zip"] = "not a zip"u8.ToArray();
+
+        var result = await RunAsync();
+
+        Assert.StartsWith("Revit 2025: App download failed", Assert.Single(result.Errors));
+        Assert.True(File.Exists(Path.Combine(BootDir(2025), "SelriTec.Boot.dll")));
+        Assert.True(Directory.Exists(AppDir(2025, "1.1.0")));
+    }
+
     [Theory]
     [InlineData("Missing.json", "unreachable")]
     [InlineData("Malformed.json", "malformed")]
