@@ -96,8 +96,8 @@ public sealed class PluginInstaller
 
         string versionsDir = StorePaths.ComponentVersionsDir(panelRoot, revitYear, version.DllNameWithoutExt);
         string finalDir = StorePaths.ComponentVersionDir(panelRoot, revitYear, version.DllNameWithoutExt, version.Version);
-        string stagingDir = Path.Combine(versionsDir, ".staging-" + Guid.NewGuid().ToString("N"));
-        string trashDir = Path.Combine(versionsDir, ".trash-" + Guid.NewGuid().ToString("N"));
+        string stagingDir = Path.Combine(versionsDir, FolderSweeper.StagingPrefix + Guid.NewGuid().ToString("N"));
+        string trashDir = Path.Combine(versionsDir, FolderSweeper.TrashPrefix + Guid.NewGuid().ToString("N"));
 
         var installedVersion = store.LocalPlugins.FirstOrDefault(p => p.Guid == plugin.PluginGuid)?.InstalledVersion;
         if (installedVersion?.Guid == version.VersionGuid)
