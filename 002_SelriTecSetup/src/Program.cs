@@ -8,8 +8,6 @@ namespace SelriTec.Setup;
 
 internal static class Program
 {
-    private static string PanelCatalogFileName { get; } = "SelriTecStore.json";
-
     public static async Task<int> Main(string[] args)
     {
         var appDataRoot = GetArg(args, "--app-data") ?? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -21,7 +19,7 @@ internal static class Program
         try
         {
             using var client = new HttpClient();
-            var catalogUri = new Uri($"https://{domain.Trim().TrimEnd('/')}/{PanelCatalogFileName}");
+            var catalogUri = new Uri($"https://{domain.Trim().TrimEnd('/')}/{Distribution.PanelCatalogFileName}");
             var catalog = await PanelCatalogClient.FetchAsync(client, catalogUri);
             var runner = new SetupRunner(new HttpFileDownloader(client), () => Task.FromResult(catalog));
             var result = await runner.RunAsync(appDataRoot, Log);
