@@ -1,5 +1,3 @@
-using SelriTec.Core;
-
 namespace SelriTec.Core;
 
 public class AddinVersionManager {
